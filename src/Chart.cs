@@ -102,7 +102,7 @@ namespace AlvaTro.Windows.Stock
             {
                 new NamedPermissionSet("FullTrust").Demand();
                 // Process.Start with a URI hands it to the shell's default handler.
-                Process.Start((sender as Hyperlink).NavigateUri.AbsoluteUri);
+                Process.Start(new ProcessStartInfo((sender as Hyperlink).NavigateUri.AbsoluteUri) { UseShellExecute = true });
             }
             catch (SecurityException)
             {
@@ -471,7 +471,7 @@ namespace AlvaTro.Windows.Stock
 
         private void _chartCanvas_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            _prevPosition = e.GetPosition(ChartCanvas).X;
+            _prevPosition = e.GetPosition(ChartCanvas).X + 18;
             SetMouseCursor(e.GetPosition(ChartCanvas));
             // CaptureMouse can return false. In that case moves are treated as hover, not as a
             // drag.
@@ -488,8 +488,8 @@ namespace AlvaTro.Windows.Stock
         }
         private void _chartCanvas_MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            // Both the hover lookup and the drag reference use this 18-pixel shift. Once a drag
-            // step is applied, _prevPosition holds the shifted value.
+            // Both the hover lookup and the drag reference use this 18-pixel shift; _prevPosition,
+            // stored at mouse-down and after each applied step, holds the shifted value too.
             double pos = e.GetPosition(ChartCanvas).X + 18;
 
             if (_chartCanvasIsMouseCaptured)
