@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace StockChartExample
+{
+    public partial class App : Application
+    {
+    }
+}
