@@ -218,10 +218,16 @@ namespace AlvaTro.Windows.Stock
             }
         }
 
+        /// <summary>
+        /// Redraws the charts and their legends' figures after the data or the grouping changed.
+        /// </summary>
         private void RefreshCharts()
         {
             foreach (var chart in Charts)
+            {
                 chart.Refresh();
+                chart.UpdateLegend();
+            }
         }
 
         void _comparisonDataSets_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
