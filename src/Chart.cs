@@ -805,8 +805,8 @@ namespace AlvaTro.Windows.Stock
 
                 // The value source depends on the mode: percent values when RecalculateValues is
                 // on, absolute values otherwise. If the chosen value is NaN, the value of the
-                // bullet's graph at that date is used instead. With none of these available, the
-                // value stays NaN.
+                // bullet's graph at that date is used instead, recalculated as the graph plots it.
+                // With none of these available, the value stays NaN.
                 if (RecalculateValues && !double.IsNaN(evt.PercentValue))
                 {
                     value = evt.PercentValue;
@@ -821,7 +821,7 @@ namespace AlvaTro.Windows.Stock
                 }
                 else if (bullet.Graph != null) //the graph is extended so set the bullet accordingly
                 {
-                    value = bullet.Graph.GetValueAtDate(date);
+                    value = bullet.Graph.AdjustValue(bullet.Graph.GetValueAtDate(date));
                 }
 
                 // Bullets calculated on the axis are placed even with a NaN value. Their Y is
@@ -834,7 +834,7 @@ namespace AlvaTro.Windows.Stock
                     var graph = bullet.Graph != null ? bullet.Graph : Graphs.Count > 0 ? Graphs[0] : null;
                     if (graph != null)
                     {
-                        Point pos = GetValueCoordinates(graph, date, graph.AdjustValue(value));
+                        Point pos = GetValueCoordinates(graph, date, value);
 
                         double axisMin = 0;
                         double axisMax = 0;
