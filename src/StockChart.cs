@@ -460,6 +460,14 @@ namespace AlvaTro.Windows.Stock
             set { SetValue(BalloonFontSizeProperty, value); }
         }
 
+        /// <summary>
+        /// The charts draw with these properties, so a change redraws them.
+        /// </summary>
+        private static void ChartsProperty_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((StockChart)d).RefreshCharts();
+        }
+
         #endregion
 
         #region Dependency Property Definitions
@@ -479,9 +487,9 @@ namespace AlvaTro.Windows.Stock
         /// </summary>
         public static readonly DependencyProperty EndDateProperty = DependencyProperty.Register("EndDate", typeof(DateTime), typeof(StockChart), new PropertyMetadata(DateTime.MaxValue, DateProperty_Changed));
 
-        public static readonly DependencyProperty IsEquallySpacedProperty = DependencyProperty.Register("IsEquallySpaced", typeof(bool), typeof(StockChart), new PropertyMetadata(true, ElementInvalidator.PropertyChanged_InvalidateMeasureArrange));
+        public static readonly DependencyProperty IsEquallySpacedProperty = DependencyProperty.Register("IsEquallySpaced", typeof(bool), typeof(StockChart), new PropertyMetadata(true, ChartsProperty_Changed));
 
-        public static readonly DependencyProperty MaximumGridCountProperty = DependencyProperty.Register("MaximumGridCount", typeof(int), typeof(StockChart), new PropertyMetadata(10, ElementInvalidator.PropertyChanged_InvalidateMeasureArrange));
+        public static readonly DependencyProperty MaximumGridCountProperty = DependencyProperty.Register("MaximumGridCount", typeof(int), typeof(StockChart), new PropertyMetadata(10, ChartsProperty_Changed));
 
         public static readonly DependencyProperty BalloonBackgroundProperty = DependencyProperty.Register("BalloonBackground", typeof(Brush), typeof(StockChart), new PropertyMetadata(new SolidColorBrush(Color.FromArgb(255, 255, 255, 225)), ElementInvalidator.PropertyChanged_InvalidateMeasureArrange));
 
