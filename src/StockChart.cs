@@ -132,11 +132,13 @@ namespace AlvaTro.Windows.Stock
             if (e.NewValue != null)
                 ((DataSet)e.NewValue).PropertyChanged += stockChart.MainDataSet_PropertyChanged;
 
+            // The grouping is found first: the comparison graphs rebuilt below read the new data
+            // set at it.
+            stockChart.OnMainDataChanged();
             stockChart.ComparisonDataSets.Remove((DataSet)e.NewValue);
             stockChart.SetComparisonSelectorDataSets();
             foreach (var chart in stockChart.Charts)
                 chart.SetValue(Chart.MainDataSetProperty, e.NewValue);
-            stockChart.OnMainDataChanged();
         }
 
         void MainDataSet_PropertyChanged(object sender, PropertyChangedEventArgs e)
