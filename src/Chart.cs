@@ -372,9 +372,14 @@ namespace AlvaTro.Windows.Stock
             get { return (DataSet)GetValue(MainDataSetProperty); }
         }
 
+        /// <summary>
+        /// The chart is set up again on its next measure, which clears the canvas of the old data
+        /// set's event bullets and adds the new one's.
+        /// </summary>
         private static void MainDataSetProperty_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-
+            ((Chart)d)._chartSetupInvalid = true;
+            ElementInvalidator.Invalidate(d as FrameworkElement, InvalidationType.Measure | InvalidationType.Arrange);
         }
 
         public List<Graph> CompareGraphs

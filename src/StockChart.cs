@@ -105,14 +105,33 @@ namespace AlvaTro.Windows.Stock
             set { SetValue(MainDataSetProperty, value); }
         }
 
+        /// <summary>
+        /// Only the wrappers of the data sets added or removed change, so the main data set box
+        /// keeps its selection; a reset wraps them all anew. A main data set that was removed
+        /// gives way to the first that remains.
+        /// </summary>
         void _dataSets_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            _mainSelectorDataSets.Clear();
-            foreach (var dataSet in DataSets)
-                _mainSelectorDataSets.Add(new DataSetWrapper(this, dataSet));
+            if (e.Action == NotifyCollectionChangedAction.Reset)
+            {
+                _mainSelectorDataSets.Clear();
+                foreach (var dataSet in DataSets)
+                    _mainSelectorDataSets.Add(new DataSetWrapper(this, dataSet));
+            }
+            if (e.OldItems != null)
+            {
+                for (int i = 0; i < e.OldItems.Count; i++)
+                    _mainSelectorDataSets.RemoveAt(e.OldStartingIndex);
+            }
+            if (e.NewItems != null)
+            {
+                for (int i = 0; i < e.NewItems.Count; i++)
+                    _mainSelectorDataSets.Insert(e.NewStartingIndex + i, new DataSetWrapper(this, (DataSet)e.NewItems[i]));
+            }
 
-            if (MainDataSet == null && DataSets.Count > 0)
-                MainDataSet = DataSets[0];
+            bool mainDataSetRemoved = MainDataSet != null && !DataSets.Contains(MainDataSet) && (e.Action == NotifyCollectionChangedAction.Reset || e.OldItems != null && e.OldItems.Contains(MainDataSet));
+            if (MainDataSet == null && DataSets.Count > 0 || mainDataSetRemoved)
+                MainDataSet = DataSets.FirstOrDefault();
             else
                 SetComparisonSelectorDataSets();
         }
@@ -467,7 +486,10 @@ namespace AlvaTro.Windows.Stock
         /// </summary>
         private static void ChartsProperty_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((StockChart)d).RefreshCharts();
+            StockChart stockChart = (StockChart)d;
+            stockChart.RefreshCharts();
+            if (stockChart._scroller != null)
+                stockChart._scroller.SetRange();
         }
 
         #endregion

@@ -44,7 +44,7 @@ namespace AlvaTro.Windows.Stock.Primitives
         {
             base.OnApplyTemplate();
 
-            _graph = new Graph() { GraphType = GraphType.Line };
+            _graph = new Graph() { GraphType = GraphType.Line, ShowDataSetEvents = false };
             Chart = new Chart()
             {
                 StockChart = StockChart,
