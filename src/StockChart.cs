@@ -80,7 +80,7 @@ namespace AlvaTro.Windows.Stock
         /// <summary>
         /// All data sets that can be picked as the main data set or compared with it.
         /// </summary>
-        [Category("Data")]
+        [System.ComponentModel.Category("Data")]
         public ObservableCollection<DataSet> DataSets
         {
             get { return _dataSets; }
@@ -89,7 +89,7 @@ namespace AlvaTro.Windows.Stock
         /// <summary>
         /// The data sets compared with the main data set; the main data set is never among them.
         /// </summary>
-        [Category("Data")]
+        [System.ComponentModel.Category("Data")]
         public ObservableCollection<DataSet> ComparisonDataSets
         {
             get { return _comparisonDataSets; }
@@ -98,7 +98,7 @@ namespace AlvaTro.Windows.Stock
         /// <summary>
         /// The data set that the charts show; the first of DataSets unless another is set.
         /// </summary>
-        [Category("Data")]
+        [System.ComponentModel.Category("Data")]
         public DataSet MainDataSet
         {
             get { return (DataSet)GetValue(MainDataSetProperty); }
@@ -193,7 +193,7 @@ namespace AlvaTro.Windows.Stock
         /// <summary>
         /// The charts, shown one under another.
         /// </summary>
-        [Category("Data")]
+        [System.ComponentModel.Category("Data")]
         public ObservableCollection<Chart> Charts
         {
             get { return _charts; }
@@ -265,9 +265,9 @@ namespace AlvaTro.Windows.Stock
         }
 
         /// <summary>
-        /// The chart that the period selector and the data set selector are shown with.
+        /// The period selector shown above the charts; a default one unless another is set.
         /// </summary>
-        [Category("Behavior")]
+        [System.ComponentModel.Category("Behavior")]
         public PeriodSelector PeriodSelector
         {
             get { return (PeriodSelector)GetValue(PeriodSelectorProperty); }
@@ -280,7 +280,7 @@ namespace AlvaTro.Windows.Stock
                 ((PeriodSelector)e.NewValue).StockChart = (StockChart)d;
         }
 
-        [Category("Behavior")]
+        [System.ComponentModel.Category("Behavior")]
         public DataSetSelector DataSetSelector
         {
             get { return (DataSetSelector)GetValue(DataSetSelectorProperty); }
@@ -297,14 +297,14 @@ namespace AlvaTro.Windows.Stock
 
         #region Period and grouping
 
-        [Category("Data")]
+        [System.ComponentModel.Category("Data")]
         public DateTime StartDate
         {
             get { return (DateTime)GetValue(StartDateProperty); }
             set { SetValue(StartDateProperty, value); }
         }
 
-        [Category("Data")]
+        [System.ComponentModel.Category("Data")]
         public DateTime EndDate
         {
             get { return (DateTime)GetValue(EndDateProperty); }
@@ -410,7 +410,7 @@ namespace AlvaTro.Windows.Stock
         /// <summary>
         /// Whether the items are equally spaced on the date axis, whatever the time between them.
         /// </summary>
-        [Category("Appearance")]
+        [System.ComponentModel.Category("Appearance")]
         public bool IsEquallySpaced
         {
             get { return (bool)GetValue(IsEquallySpacedProperty); }
@@ -420,7 +420,7 @@ namespace AlvaTro.Windows.Stock
         /// <summary>
         /// The most grid lines that the date axis draws.
         /// </summary>
-        [Category("Appearance")]
+        [System.ComponentModel.Category("Appearance")]
         public int MaximumGridCount
         {
             get { return (int)GetValue(MaximumGridCountProperty); }
@@ -430,41 +430,41 @@ namespace AlvaTro.Windows.Stock
         /// <summary>
         /// The formats of the date axis labels, by the interval of the grid lines.
         /// </summary>
-        [Category("Appearance")]
+        [System.ComponentModel.Category("Appearance")]
         public DateFormatCollection DateTimeAxisDateFormats
         {
             get { return _dateTimeAxisDateFormats; }
         }
 
-        [Category("Balloon")]
+        [System.ComponentModel.Category("Balloon")]
         public Brush BalloonBackground
         {
             get { return (Brush)GetValue(BalloonBackgroundProperty); }
             set { SetValue(BalloonBackgroundProperty, value); }
         }
 
-        [Category("Balloon")]
+        [System.ComponentModel.Category("Balloon")]
         public Brush BalloonBorderBrush
         {
             get { return (Brush)GetValue(BalloonBorderBrushProperty); }
             set { SetValue(BalloonBorderBrushProperty, value); }
         }
 
-        [Category("Balloon")]
+        [System.ComponentModel.Category("Balloon")]
         public Thickness BalloonBorderThickness
         {
             get { return (Thickness)GetValue(BalloonBorderThicknessProperty); }
             set { SetValue(BalloonBorderThicknessProperty, value); }
         }
 
-        [Category("Balloon")]
+        [System.ComponentModel.Category("Balloon")]
         public CornerRadius BalloonCornerRadius
         {
             get { return (CornerRadius)GetValue(BalloonCornerRadiusProperty); }
             set { SetValue(BalloonCornerRadiusProperty, value); }
         }
 
-        [Category("Balloon")]
+        [System.ComponentModel.Category("Balloon")]
         public Brush BalloonForeground
         {
             get { return (Brush)GetValue(BalloonForegroundProperty); }
@@ -474,7 +474,7 @@ namespace AlvaTro.Windows.Stock
         /// <summary>
         /// NaN leaves the balloon's own font size.
         /// </summary>
-        [Category("Balloon")]
+        [System.ComponentModel.Category("Balloon")]
         public double BalloonFontSize
         {
             get { return (double)GetValue(BalloonFontSizeProperty); }

@@ -8,17 +8,25 @@ namespace AlvaTro.Windows.Stock.Data
     /// </summary>
     public class EventDataItem
     {
+        public EventDataItem()
+        {
+            Value = double.NaN;
+            ToValue = double.NaN;
+            PercentValue = double.NaN;
+            ToPercentValue = double.NaN;
+        }
+
         public DateTime? Date { get; set; }
 
         public DateTime? ToDate { get; set; }
 
-        public double Value { get; set; } = double.NaN;
+        public double Value { get; set; }
 
-        public double ToValue { get; set; } = double.NaN;
+        public double ToValue { get; set; }
 
-        public double PercentValue { get; set; } = double.NaN;
+        public double PercentValue { get; set; }
 
-        public double ToPercentValue { get; set; } = double.NaN;
+        public double ToPercentValue { get; set; }
 
         public string Symbol { get; set; }
 

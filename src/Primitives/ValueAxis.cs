@@ -23,6 +23,13 @@ namespace AlvaTro.Windows.Stock.Primitives
         /// </summary>
         private int _decimals;
 
+        public ValueAxis()
+        {
+            Graphs = new List<Graph>();
+            CalculatedMaximum = 1;
+            GridValues = new List<double>();
+        }
+
         public ValueAxisType AxisType
         {
             get { return (ValueAxisType)GetValue(AxisTypeProperty); }
@@ -32,19 +39,19 @@ namespace AlvaTro.Windows.Stock.Primitives
         /// <summary>
         /// The graphs of the axis, in the chart's order, which is also their stacking order.
         /// </summary>
-        public List<Graph> Graphs { get; set; } = new List<Graph>();
+        public List<Graph> Graphs { get; set; }
 
         public double CalculatedMinimum { get; private set; }
 
         /// <summary>
         /// Starts at 1 so that the range is never empty.
         /// </summary>
-        public double CalculatedMaximum { get; private set; } = 1;
+        public double CalculatedMaximum { get; private set; }
 
         /// <summary>
         /// The values of the grid lines and labels, from CalculatedMinimum to CalculatedMaximum.
         /// </summary>
-        internal List<double> GridValues { get; } = new List<double>();
+        internal List<double> GridValues { get; private set; }
 
         /// <summary>
         /// Sets the range to the in-view values of the visible graphs as plotted (High and Low for

@@ -10,7 +10,8 @@ namespace AlvaTro.Windows.Stock.Tests
     public class DataTests
     {
         /// <summary>
-        /// A raw item as DataSet reads it: each figure set for every statistic, Value as Close.
+        /// A raw item as DataSet builds it: each figure set for every statistic, the Value figures
+        /// given the close, as a ValueMemberPath naming the close member would.
         /// </summary>
         private static AggregateDataItem Item(DateTime date, double open, double high, double low, double close, double volume)
         {

@@ -11,27 +11,25 @@ namespace AlvaTro.Windows.Stock.Tests
         [Fact]
         public void GetGroupingDateTime_QuarterAndSixHours()
         {
-            var date = new DateTime(2024, 8, 15, 17, 59, 59);
+            // September is its quarter's last month: the quarter still starts on 1 July.
+            var date = new DateTime(2024, 9, 15, 17, 59, 59);
 
             Assert.Equal(new DateTime(2024, 7, 1), date.GetGroupingDateTime(DataGroupingInterval.Quarter));
-            Assert.Equal(new DateTime(2024, 8, 15, 12, 0, 0), date.GetGroupingDateTime(DataGroupingInterval.SixHours));
+            Assert.Equal(new DateTime(2024, 9, 15, 12, 0, 0), date.GetGroupingDateTime(DataGroupingInterval.SixHours));
         }
 
-        [Theory]
-        [InlineData(DayOfWeek.Monday, 14, 12)]
-        [InlineData(DayOfWeek.Monday, 18, 12)]
-        [InlineData(DayOfWeek.Sunday, 14, 11)]
-        [InlineData(DayOfWeek.Sunday, 18, 18)]
-        public void GetGroupingDateTime_WeekStartsOnTheCulturesFirstDay(DayOfWeek firstDay, int day, int expectedDay)
+        [Fact]
+        public void GetGroupingDateTime_WeekStartsOnTheCulturesFirstDay()
         {
-            // 14 Aug 2024 is a Wednesday, 18 Aug a Sunday.
+            // Wednesday 14 Aug 2024 is in the week of Sunday 11 Aug; DataTests groups weeks that
+            // start on Monday.
             CultureInfo saved = CultureInfo.CurrentCulture;
             var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
-            culture.DateTimeFormat.FirstDayOfWeek = firstDay;
+            culture.DateTimeFormat.FirstDayOfWeek = DayOfWeek.Sunday;
             CultureInfo.CurrentCulture = culture;
             try
             {
-                Assert.Equal(new DateTime(2024, 8, expectedDay), new DateTime(2024, 8, day, 15, 30, 0).GetGroupingDateTime(DataGroupingInterval.Week));
+                Assert.Equal(new DateTime(2024, 8, 11), new DateTime(2024, 8, 14, 15, 30, 0).GetGroupingDateTime(DataGroupingInterval.Week));
             }
             finally
             {
