@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using AlvaTro.Windows.Stock.Data;
 using Xunit;
@@ -40,11 +39,7 @@ namespace AlvaTro.Windows.Stock.Tests
         [Fact]
         public void DataSet_GroupsDailyItemsIntoWeeksAndMonths()
         {
-            CultureInfo saved = CultureInfo.CurrentCulture;
-            var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
-            culture.DateTimeFormat.FirstDayOfWeek = DayOfWeek.Monday;
-            CultureInfo.CurrentCulture = culture;
-            try
+            DateTimeExtensionsTests.WithFirstDayOfWeek(DayOfWeek.Monday, () =>
             {
                 // Mon 29 Jan 2024 to Tue 6 Feb 2024, handed over newest first; Sunday 4 Feb
                 // belongs to the week that starts on Monday 29 Jan.
@@ -77,11 +72,7 @@ namespace AlvaTro.Windows.Stock.Tests
                 AssertItem(months.Items[0], new DateTime(2024, 1, 1), 10, 15, 8, 9, 600);
                 AssertItem(months.Items[1], new DateTime(2024, 2, 1), 9, 20, 5, 6, 2200);
                 Assert.Equal(1, months.DateIndices[new DateTime(2024, 2, 1)]);
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = saved;
-            }
+            });
         }
 
         [Fact]

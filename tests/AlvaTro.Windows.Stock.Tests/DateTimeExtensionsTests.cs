@@ -18,23 +18,33 @@ namespace AlvaTro.Windows.Stock.Tests
             Assert.Equal(new DateTime(2024, 9, 15, 12, 0, 0), date.GetGroupingDateTime(DataGroupingInterval.SixHours));
         }
 
-        [Fact]
-        public void GetGroupingDateTime_WeekStartsOnTheCulturesFirstDay()
+        /// <summary>
+        /// Runs the test under an invariant culture whose weeks start on firstDay, and puts the
+        /// current culture back after it.
+        /// </summary>
+        internal static void WithFirstDayOfWeek(DayOfWeek firstDay, Action test)
         {
-            // Wednesday 14 Aug 2024 is in the week of Sunday 11 Aug; DataTests groups weeks that
-            // start on Monday.
             CultureInfo saved = CultureInfo.CurrentCulture;
             var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
-            culture.DateTimeFormat.FirstDayOfWeek = DayOfWeek.Sunday;
+            culture.DateTimeFormat.FirstDayOfWeek = firstDay;
             CultureInfo.CurrentCulture = culture;
             try
             {
-                Assert.Equal(new DateTime(2024, 8, 11), new DateTime(2024, 8, 14, 15, 30, 0).GetGroupingDateTime(DataGroupingInterval.Week));
+                test();
             }
             finally
             {
                 CultureInfo.CurrentCulture = saved;
             }
+        }
+
+        [Fact]
+        public void GetGroupingDateTime_WeekStartsOnTheCulturesFirstDay()
+        {
+            // Wednesday 14 Aug 2024 is in the week of Sunday 11 Aug; DataTests groups weeks that
+            // start on Monday.
+            WithFirstDayOfWeek(DayOfWeek.Sunday, () =>
+                Assert.Equal(new DateTime(2024, 8, 11), new DateTime(2024, 8, 14, 15, 30, 0).GetGroupingDateTime(DataGroupingInterval.Week)));
         }
 
         [Fact]
