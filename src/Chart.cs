@@ -1821,14 +1821,17 @@ namespace AlvaTro.Windows.Stock
             cursorBinding.Path = new System.Windows.PropertyPath(CurrentDateTimeProperty);
             Legend.SetBinding(Legend.CurrentDateTimeProperty, cursorBinding);
 
-            // The legend canvas and its size handlers are attached only once, however many times
-            // AddLegend runs.
-            if (_mainPanel != null && !_mainPanel.Children.Contains(_legendCanvas))
+            // The legend canvas and the panel's size handler are attached only once, however many
+            // times AddLegend runs; a legend assigned later is put into the canvas on its own.
+            if (_mainPanel != null && !_legendCanvas.Children.Contains(Legend))
             {
                 _legendCanvas.Children.Add(Legend);
-                _mainPanel.SizeChanged += new SizeChangedEventHandler(_mainPanel_SizeChanged);
-
+                Legend.Width = _legendCanvas.Width;
                 Legend.SizeChanged += new SizeChangedEventHandler(Legend_SizeChanged);
+            }
+            if (_mainPanel != null && !_mainPanel.Children.Contains(_legendCanvas))
+            {
+                _mainPanel.SizeChanged += new SizeChangedEventHandler(_mainPanel_SizeChanged);
 
                 _mainPanel.Children.Add(_legendCanvas);
                 
@@ -1867,9 +1870,10 @@ namespace AlvaTro.Windows.Stock
 
         private void RemoveLegend(Legend legend)
         {
-            if(_mainPanel != null && Legend != null && _mainPanel.Children.Contains(Legend))
+            if(_legendCanvas.Children.Contains(legend))
             {
-                _mainPanel.Children.Remove(legend);
+                _legendCanvas.Children.Remove(legend);
+                legend.SizeChanged -= new SizeChangedEventHandler(Legend_SizeChanged);
             }
         }
 
@@ -1890,10 +1894,14 @@ namespace AlvaTro.Windows.Stock
         }
 
         /// <summary>
-        /// Only removals are handled here. Added bullets appear on the next AdjustParts pass.
+        /// Only removals are handled here. Added bullets appear on the next AdjustParts pass. A
+        /// Reset (Clear) carries no old items, so the chart's own bullets on the canvas, those
+        /// with no graph, are the ones removed.
         /// </summary>
         private void _eventBullets_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
+            if (e.Action == NotifyCollectionChangedAction.Reset && ChartCanvas != null)
+                RemoveEventBulletsFromCanvas(ChartCanvas.Children.OfType<EventBullet>().Where(b => b.Graph == null).ToList());
             RemoveEventBulletsFromCanvas(e.OldItems);
         }
 

@@ -120,7 +120,8 @@ namespace AlvaTro.Windows.Stock.Primitives
 
         /// <summary>
         /// Pushes MainDataSet changes back into the combo box by finding the wrapper whose DataSet
-        /// matches; a null value or no match leaves the current selection alone.
+        /// matches; a null value, no match or no combo box yet leaves the current selection alone.
+        /// Once the template is applied, the binding to the chart selects the matching item.
         /// </summary>
         private static void MainDataSetProperty_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -128,10 +129,8 @@ namespace AlvaTro.Windows.Stock.Primitives
 
             var newDataSet = e.NewValue as DataSet;
 
-            if (newDataSet != null)
+            if (newDataSet != null && dataSetSelector._mainDataSetSelector != null)
             {
-                // Reads the combo box part directly, so a change that arrives before the template
-                // is applied fails here.
                 foreach (DataSetWrapper item in dataSetSelector._mainDataSetSelector.Items)
                 {
                     if (item.DataSet == newDataSet)
@@ -179,7 +178,9 @@ namespace AlvaTro.Windows.Stock.Primitives
                     _mainDataSetSelector.SetBinding(ItemsControl.ItemsSourceProperty, mainDataSetSelectorBinding);
 
                     // Visibility depends on the item count, so it is recomputed whenever the
-                    // collection changes, not only when the template is applied.
+                    // collection changes, not only when the template is applied. The handler is
+                    // removed first, so a template applied again does not add it twice.
+                    _stockChart._mainSelectorDataSets.CollectionChanged -= new NotifyCollectionChangedEventHandler(_mainSelectorDataSets_CollectionChanged);
                     _stockChart._mainSelectorDataSets.CollectionChanged += new NotifyCollectionChangedEventHandler(_mainSelectorDataSets_CollectionChanged);
 
                     Binding mainDataSetBinding = new Binding();
@@ -203,6 +204,7 @@ namespace AlvaTro.Windows.Stock.Primitives
 
                     _comparisonDataSetSelector.SetBinding(ItemsControl.ItemsSourceProperty, mainSplitPanelSelSourceBinding);
 
+                    _stockChart._comparisonSelectorDataSets.CollectionChanged -= new NotifyCollectionChangedEventHandler(_comparisonSelectorDataSets_CollectionChanged);
                     _stockChart._comparisonSelectorDataSets.CollectionChanged += new NotifyCollectionChangedEventHandler(_comparisonSelectorDataSets_CollectionChanged);
                 }
             }

@@ -20,7 +20,7 @@ namespace AlvaTro.Windows.Stock.Primitives
 
         protected override Size MeasureOverride(Size availableSize)
         {
-            DrawLines(); 
+            DrawLines(availableSize.Height); 
             return base.MeasureOverride(availableSize);
         }
 
@@ -35,7 +35,11 @@ namespace AlvaTro.Windows.Stock.Primitives
             return base.ArrangeOverride(finalSize);
         }
 
-        void DrawLines()
+        /// <summary>
+        /// The lines span the given height: the measure's available height, which is Height when
+        /// that is set and the container's height when the grid stretches.
+        /// </summary>
+        void DrawLines(double height)
         {
             // Every measure pass rebuilds all paths from the axis, so shapes must not be added to
             // Children elsewhere.
@@ -50,15 +54,13 @@ namespace AlvaTro.Windows.Stock.Primitives
                 // starting there and shifts no other band's index.
                 if (!double.IsNaN(figure.StartPoint.X))
                 {
-                    // The line spans the grid's Height; if Height is unset (NaN) the line has no
-                    // valid bottom point.
-                    figure.Segments.Add(new LineSegment() { Point = new Point(figure.StartPoint.X, this.Height) });
+                    figure.Segments.Add(new LineSegment() { Point = new Point(figure.StartPoint.X, height) });
 
                     // The last grid position has no right neighbour, so it yields only the
                     // vertical line and closes no band.
                     if (i < this.Axis.GridLinePlaces.Count - 1)
                     {
-                        figure.Segments.Add(new LineSegment() { Point = new Point(this.Axis.GetCoordinateByValue(this.Axis.GridLinePlaces[i + 1]), this.Height) });
+                        figure.Segments.Add(new LineSegment() { Point = new Point(this.Axis.GetCoordinateByValue(this.Axis.GridLinePlaces[i + 1]), height) });
                         figure.Segments.Add(new LineSegment() { Point = new Point(this.Axis.GetCoordinateByValue(this.Axis.GridLinePlaces[i + 1]), 0) });
                     }
                     path.Figures.Add(figure);

@@ -480,8 +480,9 @@ namespace AlvaTro.Windows.Stock.Primitives
 
         private void HideBalloon()
         {
-            // Like the other balloon methods, this acts only while ShowEventBalloons is true.
-            if (this.Chart.ShowEventBalloons && _balloon != null)
+            // Unlike the other balloon methods, this acts whatever ShowEventBalloons is, so a
+            // balloon shown before the switch was turned off is still removed.
+            if (_balloon != null)
             {
                 this.Chart.ChartCanvas.Children.Remove(_balloon);
                 _balloon = null;
@@ -703,8 +704,10 @@ namespace AlvaTro.Windows.Stock.Primitives
 
         private void RenderBullet()
         {
-            // Clear the list of primitives and add Content
+            // Clear the list of primitives, the arrow's lift and the band's clip, and add Content
             ContentCanvas.Children.Clear();
+            ContentCanvas.RenderTransform = null;
+            ContentCanvas.Clip = null;
 
             // This follows the same rule as CalculatedBulletType, so Chart must be set whenever
             // BulletType is Inherit.
@@ -1138,8 +1141,9 @@ namespace AlvaTro.Windows.Stock.Primitives
                     Width = this.Chart.PlotAreaInnerSize.Width,
                 };
                 // Canvas.Top is the band's upper edge, which is the negative end when BandWidth is
-                // below zero.
+                // below zero; Canvas.Left is the plot's left edge.
                 bandRect.SetValue(Canvas.TopProperty, height1);
+                bandRect.SetValue(Canvas.LeftProperty, xStart);
                 ContentCanvas.Children.Add(bandRect);
 
                 Line line1 = new Line()
@@ -1229,8 +1233,10 @@ namespace AlvaTro.Windows.Stock.Primitives
                     Width = Math.Abs(BandWidth),
                     Height = this.Chart.PlotAreaInnerSize.Height,
                 };
-                // The band starts at the plot's top edge, so it covers the full plot height.
+                // The band starts at the plot's top edge, so it covers the full plot height, and at
+                // its left border, width1.
                 bandRect.SetValue(Canvas.TopProperty, yStart);
+                bandRect.SetValue(Canvas.LeftProperty, width1);
                 ContentCanvas.Children.Add(bandRect);
 
                 // Only a real VerticalBand gets border lines, so GraphHighlight shows nothing but
@@ -1286,17 +1292,17 @@ namespace AlvaTro.Windows.Stock.Primitives
                     ContentCanvas.Children.Add(line2);
                 }
 
-                // A band narrower than 5 px gets an extra transparent 5 px line, so it can still
-                // be hovered.
+                // A band narrower than 5 px gets an extra transparent 5 px line at its centre, so
+                // it can still be hovered.
                 if (Math.Abs(BandWidth) < 5.0)
                 {
                     ContentCanvas.Children.Add(new Line()
                     {
                         Stroke = new SolidColorBrush(Colors.Transparent),
                         StrokeThickness = 5.0,
-                        X1 = width2 - width1 / 2,
+                        X1 = (width1 + width2) / 2,
                         Y1 = yStart,
-                        X2 = width2 - width1 / 2,
+                        X2 = (width1 + width2) / 2,
                         Y2 = yEnd
                     });
                 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
@@ -35,7 +36,17 @@ namespace AlvaTro.Windows.Stock.Primitives
         {
             // Old items are detached before new ones are attached, so a Replace action unhooks the
             // outgoing button and hooks the incoming one. Every item must be a PresetPeriodButton
-            // or the cast in the loop throws.
+            // or the cast in the loop throws. A Reset (Clear) carries no old items, so the buttons
+            // still in the panel are the ones detached.
+            if (e.Action == NotifyCollectionChangedAction.Reset && _presetPeriodPanel != null)
+            {
+                var removed = _presetPeriodPanel.Children.OfType<PresetPeriodButton>().ToList();
+                foreach (PresetPeriodButton presetButton in removed)
+                {
+                    presetButton.Click -= new RoutedEventHandler(preset_Click);
+                }
+                RemovePresetPeriodsFromPanel(removed);
+            }
             if (e.OldItems != null)
             {
                 foreach (PresetPeriodButton presetButton in e.OldItems)

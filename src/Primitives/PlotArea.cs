@@ -15,10 +15,10 @@ namespace AlvaTro.Windows.Stock.Primitives
         public Chart Chart { get { return _chart; } internal set { _chart = value; } }
 
         private Brush _stroke;
-        public Brush Stroke { get { return _stroke; } set { _stroke = value; } }
+        public Brush Stroke { get { return _stroke; } set { _stroke = value; InvalidateMeasure(); } }
 
         private double _strokeThickness;
-        public double StrokeThickness { get { return _strokeThickness; } set { _strokeThickness = value; } }
+        public double StrokeThickness { get { return _strokeThickness; } set { _strokeThickness = value; InvalidateMeasure(); } }
 
         /// <summary>
         /// The rectangle is rebuilt on every measure pass so that size, brush and stroke changes

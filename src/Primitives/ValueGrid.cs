@@ -26,7 +26,7 @@ namespace AlvaTro.Windows.Stock.Primitives
 
         protected override Size MeasureOverride(Size availableSize)
         {
-            DrawLines();
+            DrawLines(availableSize.Width);
             return base.MeasureOverride(availableSize);
         }
 
@@ -39,10 +39,11 @@ namespace AlvaTro.Windows.Stock.Primitives
         }
 
         /// <summary>
-        /// A path per grid value: its line, and for even indexes (0, 2...) the band up to the next
-        /// grid value, filled but not stroked.
+        /// A path per grid value across the given width (Width when set, else the container's):
+        /// its line, and for even indexes (0, 2...) the band up to the next grid value, filled but
+        /// not stroked.
         /// </summary>
-        private void DrawLines()
+        private void DrawLines(double width)
         {
             Children.Clear();
             if (Axis == null || Axis.Visibility != Visibility.Visible)
@@ -52,11 +53,11 @@ namespace AlvaTro.Windows.Stock.Primitives
             {
                 double y = Axis.GetCoordinateByValue(Axis.GridValues[i]);
                 var figure = new PathFigure() { StartPoint = new Point(0, y) };
-                figure.Segments.Add(new LineSegment(new Point(Width, y), true));
+                figure.Segments.Add(new LineSegment(new Point(width, y), true));
                 if (i % 2 == 0 && i < Axis.GridValues.Count - 1)
                 {
                     double nextY = Axis.GetCoordinateByValue(Axis.GridValues[i + 1]);
-                    figure.Segments.Add(new LineSegment(new Point(Width, nextY), false));
+                    figure.Segments.Add(new LineSegment(new Point(width, nextY), false));
                     figure.Segments.Add(new LineSegment(new Point(0, nextY), false));
                 }
                 var geometry = new PathGeometry();
