@@ -1,6 +1,5 @@
 namespace AlvaTro.Windows.Stock.Primitives
 {
-    using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Shapes;
     using System.Windows.Media;
