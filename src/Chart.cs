@@ -15,7 +15,6 @@ using System.Linq;
 using System.Windows.Documents;
 using System.Security;
 using System.Diagnostics;
-using System.Security.Permissions;
 
 namespace AlvaTro.Windows.Stock
 {
@@ -1038,9 +1037,9 @@ namespace AlvaTro.Windows.Stock
         {
             // A snapshot is taken because removing children while enumerating Children would
             // invalidate the enumerator.
-            var tp = ChartCanvas.Children.OfType<EventBullet>().Cast<EventBullet>().ToList();
+            var bullets = ChartCanvas.Children.OfType<EventBullet>().ToList();
 
-            foreach (var bullet in tp)
+            foreach (var bullet in bullets)
             {
                 var graph = bullet.Graph != null ? bullet.Graph : Graphs.Count > 0 ? Graphs[0] : null;
                 double axisMin = double.NegativeInfinity;
@@ -1075,7 +1074,7 @@ namespace AlvaTro.Windows.Stock
             if (LeftValueAxis != null)
             {
                 var graphsToBeShown = Graphs.Where(g => g.ValueAxis == GraphValueAxis.Left);
-                LeftValueAxis.Graphs = graphsToBeShown.Cast<Graph>().ToList();
+                LeftValueAxis.Graphs = graphsToBeShown.ToList();
                 // Without a grid, the count hint of a default ValueGrid is used.
                 LeftValueAxis.SetMinMax(StartDate, EndDate, LeftValueAxisGrid == null ? new ValueGrid().CountHint : LeftValueAxisGrid.CountHint);
                 if (_isArranging == 0) //Else wont render at first
@@ -1090,7 +1089,7 @@ namespace AlvaTro.Windows.Stock
             if (RightValueAxis != null)
             {
                 var graphsToBeShown = Graphs.Where(g => g.ValueAxis == GraphValueAxis.Right);
-                RightValueAxis.Graphs = graphsToBeShown.Cast<Graph>().ToList();
+                RightValueAxis.Graphs = graphsToBeShown.ToList();
                 RightValueAxis.SetMinMax(StartDate, EndDate, RightValueAxisGrid == null ? new ValueGrid().CountHint : RightValueAxisGrid.CountHint);
                 if (_isArranging == 0) //else wont render at first
                 {
@@ -1184,7 +1183,7 @@ namespace AlvaTro.Windows.Stock
 
             if (leftGraphsToBeShown != null && leftGraphsToBeShown.Count() > 0)
             {
-                LeftValueAxis.Graphs = leftGraphsToBeShown.Cast<Graph>().ToList();
+                LeftValueAxis.Graphs = leftGraphsToBeShown.ToList();
                 LeftValueAxis.SetMinMax(StartDate, EndDate, LeftValueAxisGrid == null ? new ValueGrid().CountHint : LeftValueAxisGrid.CountHint);
                 LeftValueAxis.Visibility = Visibility.Visible;
                 LeftValueAxis.InvalidateMeasure();
@@ -1210,7 +1209,7 @@ namespace AlvaTro.Windows.Stock
 
             if (rightGraphsToBeShown != null && rightGraphsToBeShown.Count() > 0)
             {
-                RightValueAxis.Graphs = rightGraphsToBeShown.Cast<Graph>().ToList();
+                RightValueAxis.Graphs = rightGraphsToBeShown.ToList();
                 RightValueAxis.SetMinMax(StartDate, EndDate, RightValueAxisGrid == null ? new ValueGrid().CountHint : RightValueAxisGrid.CountHint);
                 RightValueAxis.Visibility = Visibility.Visible;
                 RightValueAxis.InvalidateMeasure();
@@ -1249,7 +1248,6 @@ namespace AlvaTro.Windows.Stock
 
             if (ChartCanvas != null)
             {
-                Border parent = (Border)ChartCanvas.Parent;
                 if (LeftValueAxis != null)
                 {
                     LeftValueAxis.Length = this.PlotAreaInnerSize.Height;
@@ -1273,14 +1271,14 @@ namespace AlvaTro.Windows.Stock
         /// </summary>
         private static void StartDateProperty_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            Chart c = ((Chart)d);
+            Chart c = (Chart)d;
             c.InvalidateEverything();
             c.UpdateLegend();
         }
 
         private static void EndDateProperty_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            Chart c = ((Chart)d);
+            Chart c = (Chart)d;
             c.InvalidateEverything();
             c.UpdateLegend();
         }
@@ -1334,15 +1332,12 @@ namespace AlvaTro.Windows.Stock
         public Point GetGraphStartPoint(Graph graph)
         {
             Point point = new Point(0, 0);
-            double yPos;
 
             // The start point is on the left edge, at the baseline coordinate of the graph's value
             // axis.
-            if (graph.ValueAxis == GraphValueAxis.Left) yPos = (LeftValueAxis.StartPointCoordinate);
-            else yPos = (RightValueAxis.StartPointCoordinate);
+            if (graph.ValueAxis == GraphValueAxis.Left) point.Y = LeftValueAxis.StartPointCoordinate;
+            else point.Y = RightValueAxis.StartPointCoordinate;
 
-            point.Y = yPos;
-            point.X = 0;
             return point;
         }
         /// <summary>
@@ -1362,8 +1357,7 @@ namespace AlvaTro.Windows.Stock
 
         public Point GetValueCoordinates(Graph graph, DateTime date, int? index, double value)
         {
-            Point point;
-            point = new Point();
+            Point point = new Point();
             if (DateTimeAxis != null && (LeftValueAxis != null || RightValueAxis != null))
             {
 
@@ -1522,7 +1516,7 @@ namespace AlvaTro.Windows.Stock
 
         private static void IsInComparisonModeProperty_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-             ((Chart)(d)).ProcessComparisonGraphs();
+             ((Chart)d).ProcessComparisonGraphs();
 
             ElementInvalidator.Invalidate(d as FrameworkElement, InvalidationType.Measure | InvalidationType.Arrange);
         }
@@ -1799,11 +1793,11 @@ namespace AlvaTro.Windows.Stock
         /// </summary>
         private static void LegendProperty_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            var t =((Chart)(d));
+            var chart = (Chart)d;
             if (e.OldValue != null)
-                t.RemoveLegend((Legend)e.OldValue);
+                chart.RemoveLegend((Legend)e.OldValue);
             if(e.NewValue != null)
-                t.AddLegend();
+                chart.AddLegend();
             ElementInvalidator.Invalidate(d as FrameworkElement, InvalidationType.Measure | InvalidationType.Arrange);
         }
 

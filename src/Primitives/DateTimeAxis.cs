@@ -258,14 +258,13 @@ namespace AlvaTro.Windows.Stock.Primitives {
                     i = index.Value;
                 }
 
-                double result = double.NaN;
                 if (i > -1) {
                     // Positions are relative to the first visible item, so items before it come
                     // out negative.
                     return (i - FirstVisibleItemIndex) * step;
                 }
 
-                return result;
+                return double.NaN;
             }
         }
 
@@ -338,54 +337,54 @@ namespace AlvaTro.Windows.Stock.Primitives {
                 double result = double.NaN;
                 if (Chart != null && Chart.StockChart != null) {
                     if (!Chart.StockChart.IsEquallySpaced) {
-                        var to = EndDate - StartDate;
-                        
+                        var total = EndDate - StartDate;
+
                         switch (Chart.GroupingInterval) {
                             case DataGroupingInterval.Year:
-                                result = to.TotalDays / 365.2425;
+                                result = total.TotalDays / 365.2425;
                                 break;
                             case DataGroupingInterval.Quarter:
-                                result = to.TotalDays / (365.2425 / 4);
+                                result = total.TotalDays / (365.2425 / 4);
                                 break;
                             case DataGroupingInterval.Month:
-                                result = to.TotalDays / (365.2425 / 12);
+                                result = total.TotalDays / (365.2425 / 12);
                                 break;
                             case DataGroupingInterval.Week:
-                                result = to.TotalDays / 7;
+                                result = total.TotalDays / 7;
                                 break;
                             case DataGroupingInterval.Day:
-                                result = to.TotalDays;
+                                result = total.TotalDays;
                                 break;
                             case DataGroupingInterval.SixHours:
-                                result = to.TotalHours / 6;
+                                result = total.TotalHours / 6;
                                 break;
                             case DataGroupingInterval.Hour:
-                                result = to.TotalHours;
+                                result = total.TotalHours;
                                 break;
                             case DataGroupingInterval.FifteenMinutes:
-                                result = to.TotalMinutes / 15;
+                                result = total.TotalMinutes / 15;
                                 break;
                             case DataGroupingInterval.FiveMinutes:
-                                result = to.TotalMinutes / 5;
+                                result = total.TotalMinutes / 5;
                                 break;
                             case DataGroupingInterval.Minute:
-                                result = to.TotalMinutes;
+                                result = total.TotalMinutes;
                                 break;
                             case DataGroupingInterval.FifteenSeconds:
-                                result = to.TotalSeconds / 15;
+                                result = total.TotalSeconds / 15;
                                 break;
                             case DataGroupingInterval.FiveSeconds:
-                                result = to.TotalSeconds / 5;
+                                result = total.TotalSeconds / 5;
                                 break;
                             case DataGroupingInterval.Second:
-                                result = to.TotalSeconds;
+                                result = total.TotalSeconds;
                                 break;
                             case DataGroupingInterval.HundredMilliseconds:
-                                result = to.TotalMilliseconds / 100;
+                                result = total.TotalMilliseconds / 100;
                                 break;
                             case DataGroupingInterval.Raw:
                             default:
-                                result = to.TotalMilliseconds;
+                                result = total.TotalMilliseconds;
                                 break;
                         }
 
@@ -454,8 +453,7 @@ namespace AlvaTro.Windows.Stock.Primitives {
                     else if (total.TotalDays / 366.0 / 5 > divisions) increment = 5;
                     else if (total.TotalDays / 366.0 / 2 > divisions) increment = 2;
                     start = new DateTime(StartDate.Year - StartDate.Year % increment, 1, 1);
-                    var startPlace = start.AddYears(increment);
-                    for (startPlace = start.AddYears(increment); startPlace < EndDate; startPlace = startPlace.AddYears(increment)) {
+                    for (var startPlace = start.AddYears(increment); startPlace < EndDate; startPlace = startPlace.AddYears(increment)) {
                         _gridLinePlaces.Add(startPlace);
                     }
                 } else if (total.TotalDays / 92.0 > divisions) {
@@ -463,29 +461,25 @@ namespace AlvaTro.Windows.Stock.Primitives {
                     // Snaps the start back to the first month of its quarter: months 1–3 map to 1,
                     // 4–6 to 4, and so on.
                     start = new DateTime(StartDate.Year, (StartDate.Month - 1) / 3 * 3 + 1, 1);
-                    var startPlace = start.AddMonths(3);
-                    for (startPlace = start.AddMonths(3); startPlace < EndDate; startPlace = startPlace.AddMonths(3)) {
+                    for (var startPlace = start.AddMonths(3); startPlace < EndDate; startPlace = startPlace.AddMonths(3)) {
                         _gridLinePlaces.Add(startPlace);
                     }
                 } else if (total.TotalDays / 30.0 > divisions) {
                     _gridInterval = DataGroupingInterval.Month;
                     start = new DateTime(StartDate.Year, StartDate.Month, 1);
-                    var startPlace = start.AddMonths(1);
-                    for (startPlace = start.AddMonths(1); startPlace < EndDate; startPlace = startPlace.AddMonths(1)) {
+                    for (var startPlace = start.AddMonths(1); startPlace < EndDate; startPlace = startPlace.AddMonths(1)) {
                         _gridLinePlaces.Add(startPlace);
                     }
                 } else if (total.TotalDays / 7.0 > divisions) {
                     _gridInterval = DataGroupingInterval.Week;
                     start = StartDate.GetFirstDayOfWeekDate();
-                    var startPlace = start.AddDays(7);
-                    for (startPlace = start.AddDays(7); startPlace < EndDate; startPlace = startPlace.AddDays(7)) {
+                    for (var startPlace = start.AddDays(7); startPlace < EndDate; startPlace = startPlace.AddDays(7)) {
                         _gridLinePlaces.Add(startPlace);
                     }
                 } else if (total.TotalDays > divisions) {
                     _gridInterval = DataGroupingInterval.Day;
                     start = StartDate.Date;
-                    var startPlace = start.AddDays(1);
-                    for (startPlace = start.AddDays(1); startPlace < EndDate; startPlace = startPlace.AddDays(1)) {
+                    for (var startPlace = start.AddDays(1); startPlace < EndDate; startPlace = startPlace.AddDays(1)) {
                         _gridLinePlaces.Add(startPlace);
                     }
                 } else if (total.TotalHours > divisions) {
@@ -498,8 +492,7 @@ namespace AlvaTro.Windows.Stock.Primitives {
                     else if (total.TotalHours / 6.0 > divisions) increment = 6;
                     else if (total.TotalHours / 3.0 > divisions) increment = 3;
                     start = new DateTime(StartDate.Year, StartDate.Month, StartDate.Day, StartDate.Hour - StartDate.Hour % increment, 0, 0);
-                    var startPlace = start.AddHours(increment);
-                    for (startPlace = start.AddHours(increment); startPlace < EndDate; startPlace = startPlace.AddHours(increment)) {
+                    for (var startPlace = start.AddHours(increment); startPlace < EndDate; startPlace = startPlace.AddHours(increment)) {
                         _gridLinePlaces.Add(startPlace);
                     }
                 } else if (total.TotalMinutes > divisions) {
@@ -510,8 +503,7 @@ namespace AlvaTro.Windows.Stock.Primitives {
                     else if (total.TotalMinutes / 10.0 > divisions) increment = 10;
                     else if (total.TotalMinutes / 5.0 > divisions) increment = 5;
                     start = new DateTime(StartDate.Year, StartDate.Month, StartDate.Day, StartDate.Hour, StartDate.Minute - StartDate.Minute % increment, 0);
-                    var startPlace = start.AddMinutes(increment);
-                    for (startPlace = start.AddMinutes(increment); startPlace < EndDate; startPlace = startPlace.AddMinutes(increment)) {
+                    for (var startPlace = start.AddMinutes(increment); startPlace < EndDate; startPlace = startPlace.AddMinutes(increment)) {
                         _gridLinePlaces.Add(startPlace);
                     }
                 } else {
@@ -522,8 +514,7 @@ namespace AlvaTro.Windows.Stock.Primitives {
                     else if (total.TotalSeconds / 10.0 > divisions) increment = 10;
                     else if (total.TotalSeconds / 5.0 > divisions) increment = 5;
                     start = new DateTime(StartDate.Year, StartDate.Month, StartDate.Day, StartDate.Hour, StartDate.Minute, StartDate.Second - StartDate.Second % increment);
-                    var startPlace = start.AddSeconds(increment);
-                    for (startPlace = start.AddSeconds(increment); startPlace < EndDate; startPlace = startPlace.AddSeconds(increment)) {
+                    for (var startPlace = start.AddSeconds(increment); startPlace < EndDate; startPlace = startPlace.AddSeconds(increment)) {
                         _gridLinePlaces.Add(startPlace);
                     }
                 }
@@ -572,9 +563,6 @@ namespace AlvaTro.Windows.Stock.Primitives {
                 var x = GetCoordinateByValue(GridLinePlaces[i]);
                 // Dates without a data item (NaN) and dates left of the plot origin get no tick.
                 if (!double.IsNaN(x) && x >= 0) {
-                    var y1 = 0;
-
-                    var x2 = x;
                     // Ticks point up, into the plot, when labels are inside, and point down
                     // otherwise.
                     var y2 = ((ValuesInside) ? -1 : 1) * TickLength;
@@ -583,8 +571,8 @@ namespace AlvaTro.Windows.Stock.Primitives {
                     l.Stroke = Stroke;
                     l.StrokeThickness = 0.5;
                     l.X1 = x;
-                    l.Y1 = y1;
-                    l.X2 = x2;
+                    l.Y1 = 0;
+                    l.X2 = x;
                     l.Y2 = y2;
 
                     ContentCanvas.Children.Add(l);

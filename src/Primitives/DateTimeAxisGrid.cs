@@ -1,10 +1,6 @@
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using System.Windows.Media.Effects;
 using System.Windows.Shapes;
-using System.Windows.Markup;
 
 namespace AlvaTro.Windows.Stock.Primitives
 {
@@ -76,15 +72,14 @@ namespace AlvaTro.Windows.Stock.Primitives
                         var collection = new DoubleCollection();
                         foreach (var item in DashArray)
                         {
-                            var i1 = (double) item;
-                            collection.Add(i1);
+                            collection.Add(item);
                         }
                         pathShape.StrokeDashArray = collection;
                     }
 
                     // Even-indexed bands (0, 2, 4...) get AlternateBackground, odd ones stay
                     // transparent, so with four grid positions bands 0 and 2 are shaded.
-                    pathShape.Fill = i % 2 != 1 ? (this.AlternateBackground != null ? (System.Windows.Media.Brush)this.AlternateBackground : new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Transparent)) : new System.Windows.Media.SolidColorBrush(System.Windows.Media.Colors.Transparent);
+                    pathShape.Fill = i % 2 != 1 ? (this.AlternateBackground != null ? this.AlternateBackground : new SolidColorBrush(Colors.Transparent)) : new SolidColorBrush(Colors.Transparent);
                     this.Children.Add(pathShape);
                 }
 

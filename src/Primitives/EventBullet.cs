@@ -909,8 +909,7 @@ namespace AlvaTro.Windows.Stock.Primitives
                     DoubleCollection dblCollection = new DoubleCollection();
                     foreach (var item in CalculatedStrokeDashArray)
                     {
-                        double dblItem = (double)item;
-                        dblCollection.Add(dblItem);
+                        dblCollection.Add(item);
                     }
                     horizontalLine.StrokeDashArray = dblCollection;
                 }
@@ -973,8 +972,7 @@ namespace AlvaTro.Windows.Stock.Primitives
                     DoubleCollection dblCollection = new DoubleCollection();
                     foreach (var item in CalculatedStrokeDashArray)
                     {
-                        double dblItem = (double)item;
-                        dblCollection.Add(dblItem);
+                        dblCollection.Add(item);
                     }
                     verticalLine.StrokeDashArray = dblCollection;
                 }
@@ -1162,8 +1160,7 @@ namespace AlvaTro.Windows.Stock.Primitives
                     DoubleCollection dblCollection = new DoubleCollection();
                     foreach (var item in CalculatedStrokeDashArray)
                     {
-                        double dblItem = (double)item;
-                        dblCollection.Add(dblItem);
+                        dblCollection.Add(item);
                     }
                     line1.StrokeDashArray = dblCollection;
                 }
@@ -1186,8 +1183,7 @@ namespace AlvaTro.Windows.Stock.Primitives
                     DoubleCollection dblCollection = new DoubleCollection();
                     foreach (var item in CalculatedStrokeDashArray)
                     {
-                        double dblItem = (double)item;
-                        dblCollection.Add(dblItem);
+                        dblCollection.Add(item);
                     }
                     line2.StrokeDashArray = dblCollection;
                 }
@@ -1259,8 +1255,7 @@ namespace AlvaTro.Windows.Stock.Primitives
                         DoubleCollection dblCollection = new DoubleCollection();
                         foreach (var item in CalculatedStrokeDashArray)
                         {
-                            double dblItem = (double)item;
-                            dblCollection.Add(dblItem);
+                            dblCollection.Add(item);
                         }
                         line1.StrokeDashArray = dblCollection;
                     }
@@ -1283,8 +1278,7 @@ namespace AlvaTro.Windows.Stock.Primitives
                         DoubleCollection dblCollection = new DoubleCollection();
                         foreach (var item in CalculatedStrokeDashArray)
                         {
-                            double dblItem = (double)item;
-                            dblCollection.Add(dblItem);
+                            dblCollection.Add(item);
                         }
                         line2.StrokeDashArray = dblCollection;
                     }
