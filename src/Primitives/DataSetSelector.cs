@@ -198,11 +198,11 @@ namespace AlvaTro.Windows.Stock.Primitives
                     _comparisonDataSetSelector.DataContext = this;
 
                     // this binding is for the list of comparison datasets
-                    Binding mainSplitPanelSelSourceBinding = new Binding();
+                    Binding comparisonDataSetSelectorBinding = new Binding();
 
-                    mainSplitPanelSelSourceBinding.Source = _stockChart._comparisonSelectorDataSets;
+                    comparisonDataSetSelectorBinding.Source = _stockChart._comparisonSelectorDataSets;
 
-                    _comparisonDataSetSelector.SetBinding(ItemsControl.ItemsSourceProperty, mainSplitPanelSelSourceBinding);
+                    _comparisonDataSetSelector.SetBinding(ItemsControl.ItemsSourceProperty, comparisonDataSetSelectorBinding);
 
                     _stockChart._comparisonSelectorDataSets.CollectionChanged -= new NotifyCollectionChangedEventHandler(_comparisonSelectorDataSets_CollectionChanged);
                     _stockChart._comparisonSelectorDataSets.CollectionChanged += new NotifyCollectionChangedEventHandler(_comparisonSelectorDataSets_CollectionChanged);

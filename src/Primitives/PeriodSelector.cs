@@ -149,9 +149,9 @@ namespace AlvaTro.Windows.Stock.Primitives
         /// </summary>
         private static void CalculatedDateFormatStringProperty_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            PeriodSelector cpc = (PeriodSelector)d;
-            cpc.SetTextBoxSizes();
-            cpc.SetTextBoxBindings();
+            PeriodSelector periodSelector = (PeriodSelector)d;
+            periodSelector.SetTextBoxSizes();
+            periodSelector.SetTextBoxBindings();
             ElementInvalidator.PropertyChanged_InvalidateMeasureArrangeVisual(d, e);
         }
 
@@ -180,7 +180,7 @@ namespace AlvaTro.Windows.Stock.Primitives
             // takes effect again on the next DataPrecision change or SetTextBoxSizes call.
             if (e.NewValue != null)
             {
-                ((PeriodSelector)d).SetValue(PeriodSelector.CalculatedDateFormatStringProperty, (string)e.NewValue);
+                ((PeriodSelector)d).SetValue(PeriodSelector.CalculatedDateFormatStringProperty, e.NewValue);
             }
             ElementInvalidator.PropertyChanged_InvalidateMeasureArrangeVisual(d, e);
         }
@@ -210,8 +210,8 @@ namespace AlvaTro.Windows.Stock.Primitives
         /// </summary>
         private static void DataPrecisionProperty_Changed(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            PeriodSelector cpc = (PeriodSelector)d;
-            cpc.SetCalculatedDateFormatString();
+            PeriodSelector periodSelector = (PeriodSelector)d;
+            periodSelector.SetCalculatedDateFormatString();
         }
 
         private void SetCalculatedDateFormatString()
@@ -306,10 +306,9 @@ namespace AlvaTro.Windows.Stock.Primitives
 
         void _startDateInput_LostFocus(object sender, RoutedEventArgs e)
         {
-            DateTime tmp;
             // Unparseable text is discarded by pushing the chart's current StartDate back into the
             // box; parseable text is left for the two-way binding to apply.
-            if (!DateTime.TryParse(_startDateInput.Text, out tmp)) // CurrentCulture
+            if (!DateTime.TryParse(_startDateInput.Text, out _)) // CurrentCulture
             {
                 _startDateInput.GetBindingExpression(TextBox.TextProperty).UpdateTarget();
             }
@@ -317,8 +316,7 @@ namespace AlvaTro.Windows.Stock.Primitives
 
         void _endDateInput_LostFocus(object sender, RoutedEventArgs e)
         {
-            DateTime tmp;
-            if (!DateTime.TryParse(_endDateInput.Text, out tmp)) // CurrentCulture
+            if (!DateTime.TryParse(_endDateInput.Text, out _)) // CurrentCulture
             {
                 _endDateInput.GetBindingExpression(TextBox.TextProperty).UpdateTarget(); 
             }

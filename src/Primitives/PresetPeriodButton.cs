@@ -29,7 +29,7 @@ namespace AlvaTro.Windows.Stock.Primitives
         /// Identifies the <see cref="Quantity"/> dependency property
         /// </summary>
         public static readonly DependencyProperty QuantityProperty =
-            DependencyProperty.Register("Quantity", typeof(double), typeof(PresetPeriodButton), new PropertyMetadata((double)0));
+            DependencyProperty.Register("Quantity", typeof(double), typeof(PresetPeriodButton), new PropertyMetadata(0.0));
         /// <summary>
         /// Gets/sets the number of time increments to zoom the chart by
         /// </summary>
