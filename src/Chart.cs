@@ -903,9 +903,6 @@ namespace AlvaTro.Windows.Stock
 
                             if (bullet.IsInView(StartDate, EndDate, axisMin, axisMax))
                             {
-                                double prevX = (double)bullet.GetValue(Canvas.LeftProperty);
-                                double prevY = (double)bullet.GetValue(Canvas.TopProperty);
-
                                 bullet.SetValue(Canvas.LeftProperty, pos.X);
                                 bullet.SetValue(Canvas.TopProperty, stackedVerticalPos);
 
